@@ -1,0 +1,9 @@
+namespace PondUpLoader.Class.Request
+{
+    public enum ResultStat
+    {
+        None,
+        Success,
+        Fail
+    }
+}

@@ -142,7 +142,7 @@ namespace PondUpLoader.Class
             area.Append(" ");
             area.Append(newParam.LowerLeftLat);
 
-            var analyzeArea = $"SRID=4326;SRID=4326;POLYGON (({area}))";
+            var analyzeArea = $"SRID=4326;POLYGON (({area}))";
 
             newParam.AnalyzeArea = analyzeArea;
 

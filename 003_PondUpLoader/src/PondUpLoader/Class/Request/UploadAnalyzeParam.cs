@@ -23,7 +23,7 @@ namespace PondUpLoader.Class.Request
 
         public FlowCalcMethodEnum FlowCalcMethodEnum
         {
-            get => (FlowCalcMethodEnum) this.FlowRate;
+            get => this.FlowCalcMethod == 0 ? Class.FlowCalcMethodEnum.Costa : Class.FlowCalcMethodEnum.Free;
             set => this.FlowCalcMethod = value == Class.FlowCalcMethodEnum.Costa ? 0 : 1;
         }
 

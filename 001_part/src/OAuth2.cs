@@ -224,7 +224,7 @@ namespace OAuth2Lib
         private async Task<bool> PostLogin(HttpClient client, string clientId, (string id, string pw) users)
         {
             StringBuilder targetURL = new StringBuilder();
-            targetURL.Append("http://api.example/tameike/accounts/login/?next=/oauth2/authorize/%3Fclient_id%3D");
+            targetURL.Append("https://api.example/tameike/accounts/login/?next=/oauth2/authorize/%3Fclient_id%3D");
             targetURL.Append(clientId);
             targetURL.Append("%26response_type%3Dcode%26scope%3Dread%2Bwrite%26state%3DSTATE");
             targetURL.Append("");
@@ -244,7 +244,7 @@ namespace OAuth2Lib
                     new KeyValuePair<string, string>("next", postNext.ToString()), });
 
             targetURL.Clear();
-            targetURL.Append("http://api.example/tameike/accounts/login/");
+            targetURL.Append("https://api.example/tameike/accounts/login/");
             targetURL.Append("");
             HttpResponseMessage postResult = await client.PostAsync(targetURL.ToString(), content);
             if (!postResult.IsSuccessStatusCode)
@@ -291,6 +291,7 @@ namespace OAuth2Lib
 
             string redText = "";
             string acsTokenJson = "";
+            Task c = null;
             try
             {
                 //クライアント側に応答が返ってくるのち、
@@ -318,7 +319,7 @@ namespace OAuth2Lib
                         {
                             _grantCode = redMsg.Substring(idxCode + header.Length);
                             targetURL.Clear();
-                            targetURL.Append("http://api.example/oauth2/access_token");
+                            targetURL.Append("https://api.example/oauth2/access_token");
                             targetURL.Append("");
                             List<KeyValuePair<string, string>> parameter = new List<KeyValuePair<string, string>> {
                                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
@@ -349,7 +350,7 @@ namespace OAuth2Lib
                     }
                 });
 
-                t.ContinueWith(r =>
+                c = t.ContinueWith(r =>
                 {
                     _accessToken = "";
                     if (r.IsCompleted)
@@ -375,7 +376,7 @@ namespace OAuth2Lib
             {
                 _ = e;
                 if (string.IsNullOrWhiteSpace(acsTokenJson)) { return false; }
-                await Task.Delay(500);
+                await Task.WhenAny(c);
                 if (string.IsNullOrWhiteSpace(_accessToken))
                 {
                     try

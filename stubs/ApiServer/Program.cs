@@ -1,13 +1,23 @@
 // Stand-in for the two hosts the library names, answering on 127.0.0.1 through the proxy setting
-// (http_proxy=http://127.0.0.1:5080 no_proxy=127.0.0.1,localhost):
+// (http_proxy=http://127.0.0.1:5080 https_proxy=http://127.0.0.1:5080 no_proxy=127.0.0.1,localhost):
 // - api.example: a plain stand-in of the sign-in server for the steps of OAuth2Lib.Manager.GetAccessToken,
-//   with the users, client id and secret of appsettings.json;
+//   with the users, client id and secret of appsettings.json; password and client secret are taken over https only,
+//   with a self-signed certificate that is kept in the user's root store while the stand-in runs;
 // - pondservice.example: a small in-memory replacement of the pond service for DataUpLoader.
 using System;
+using System.Buffers;
 using System.Collections.Concurrent;
+using System.IO.Pipelines;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
@@ -19,7 +29,37 @@ namespace ApiServer
 
         public static WebApplication Create(string[] args)
         {
-            var app = WebApplication.CreateBuilder(args).Build();
+            var builder = WebApplication.CreateBuilder(args);
+            var san = new SubjectAlternativeNameBuilder();
+            san.AddDnsName("api.example");
+            var certRequest = new CertificateRequest("CN=api.example", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            certRequest.CertificateExtensions.Add(san.Build());
+            var cert = certRequest.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+            WebApplication app = null;
+            builder.WebHost.ConfigureKestrel(o =>
+            {
+                o.ConfigureHttpsDefaults(h => h.ServerCertificate = cert);
+                //プロキシとしての CONNECT（https）は受けて、https の口へそのままつなぐ
+                o.ConfigureEndpointDefaults(lo => lo.Use(next => async ctx =>
+                {
+                    var read = await ctx.Transport.Input.ReadAsync();
+                    if (!Encoding.ASCII.GetString(read.Buffer.ToArray()).StartsWith("CONNECT "))
+                    {
+                        ctx.Transport.Input.AdvanceTo(read.Buffer.Start);
+                        await next(ctx);
+                        return;
+                    }
+                    ctx.Transport.Input.AdvanceTo(read.Buffer.End);
+                    await ctx.Transport.Output.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection Established\r\n\r\n"));
+                    using var tls = new TcpClient();
+                    await tls.ConnectAsync(IPAddress.Loopback, new Uri(app.Urls.First(u => u.StartsWith("https:"))).Port);
+                    await Task.WhenAny(ctx.Transport.Input.CopyToAsync(tls.GetStream()), tls.GetStream().CopyToAsync(ctx.Transport.Output));
+                }));
+            });
+            app = builder.Build();
+            var trusted = X509CertificateLoader.LoadCertificate(cert.Export(X509ContentType.Cert));
+            Trust(store => store.Add(trusted));
+            app.Lifetime.ApplicationStopping.Register(() => Trust(store => store.Remove(trusted)));
             var cfg = app.Configuration;
             var sessions = new ConcurrentDictionary<string, string>();
             var codes = new ConcurrentDictionary<string, string>();
@@ -45,7 +85,7 @@ namespace ApiServer
             app.MapPost("/tameike/accounts/login/", async (HttpRequest req, HttpResponse res) =>
             {
                 var form = await req.ReadFormAsync();
-                if (form["csrfmiddlewaretoken"] != req.Cookies["csrftoken"]) { return Results.StatusCode(403); }
+                if (!req.IsHttps || form["csrfmiddlewaretoken"] != req.Cookies["csrftoken"]) { return Results.StatusCode(403); }
                 string pw = cfg.GetSection("Users")[form["username"].ToString()];
                 if (pw == null || pw != form["password"])
                 {
@@ -68,7 +108,7 @@ namespace ApiServer
             app.MapPost("/oauth2/access_token", async (HttpRequest req) =>
             {
                 var form = await req.ReadFormAsync();
-                if (form["client_id"] != cfg["ClientId"] || form["client_secret"] != cfg["ClientSecret"]
+                if (!req.IsHttps || form["client_id"] != cfg["ClientId"] || form["client_secret"] != cfg["ClientSecret"]
                     || !codes.TryRemove(form["code"].ToString(), out var user))
                 {
                     return Results.BadRequest(new { error = "invalid_grant" });
@@ -122,6 +162,15 @@ namespace ApiServer
             });
 
             return app;
+        }
+
+        private static void Trust(Action<X509Store> change)
+        {
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                change(store);
+            }
         }
 
         private static async System.Threading.Tasks.Task<JsonArray> ReadJsonArray(HttpRequest req)

@@ -17,7 +17,7 @@ namespace BackEnd.Tests
     /// <summary>スタンドイン（stubs/ApiServer）をプロセス内で起動し、プロキシ設定で両ホストを向ける</summary>
     public class ServiceFixture : IAsyncLifetime
     {
-        public WebApplication App { get; } = ApiServer.Server.Create(new[] { "--urls", "http://127.0.0.1:0" });
+        public WebApplication App { get; } = ApiServer.Server.Create(new[] { "--urls", "http://127.0.0.1:0;https://127.0.0.1:0" });
 
         public (Manager.AuthResultStat stat, string token) SignIn { get; private set; }
 
@@ -26,7 +26,7 @@ namespace BackEnd.Tests
         public async Task InitializeAsync()
         {
             await App.StartAsync();
-            HttpClient.DefaultProxy = new WebProxy(App.Urls.First()) { BypassProxyOnLocal = true };
+            HttpClient.DefaultProxy = new WebProxy(App.Urls.First(u => u.StartsWith("http:"))) { BypassProxyOnLocal = true };
             UploadAnalyzeParamUrl = "http://pondservice.example/hanran/parameter/mparameterhanran";
             UploadAnalyzeParamLinkUrl = "http://pondservice.example/hanran/parameter/mrelationhanran";
             UploadAnalyzeResultUrl = "http://pondservice.example/hanran/result/rresulthanran";
@@ -51,6 +51,10 @@ namespace BackEnd.Tests
         public async Task SignIn_GivesTokenThePondServiceAccepts()
         {
             Assert.Equal(Manager.AuthResultStat.Ok, _fx.SignIn.stat);
+            var url = UploadAnalyzeParamUrl;
+            UploadAnalyzeParamUrl = "";
+            await Assert.ThrowsAsync<InvalidOperationException>(() => UploadParam("[]"));
+            UploadAnalyzeParamUrl = url;
             var (stat, text) = await UploadParam(UpLoaderTests.NewJob("P010").ToParamJson("P010"));
             Assert.Equal(TermResultStatus.Ok, stat);
             Assert.Contains("P010", text);

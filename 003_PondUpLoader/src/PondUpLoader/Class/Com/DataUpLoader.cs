@@ -190,6 +190,7 @@ namespace PondUpLoader.Class.Com
             var resStat = TermResultStatus.Ok;
 
             var recvText = "";
+            Exception exTemp = null;
 
             HttpClientHandler handler = new HttpClientHandler();
             handler.CookieContainer = _cookie;
@@ -227,13 +228,13 @@ namespace PondUpLoader.Class.Com
                 {
                     var errMsg = ex.Message;
                     recvText = Environment.NewLine + errMsg;
-                    _exTemp = ex;
+                    exTemp = ex;
                 }
                 finally
                 {
-                    if (_exTemp != null)
+                    if (exTemp != null)
                     {
-                        throw _exTemp;
+                        throw exTemp;
                     }
                 }
             }

@@ -5,7 +5,6 @@
 //   with a self-signed certificate that is kept in the user's root store while the stand-in runs;
 // - pondservice.example: a small in-memory replacement of the pond service for DataUpLoader.
 using System;
-using System.Buffers;
 using System.Collections.Concurrent;
 using System.IO.Pipelines;
 using System.Linq;
@@ -43,7 +42,7 @@ namespace ApiServer
                 o.ConfigureEndpointDefaults(lo => lo.Use(next => async ctx =>
                 {
                     var read = await ctx.Transport.Input.ReadAsync();
-                    if (!Encoding.ASCII.GetString(read.Buffer.ToArray()).StartsWith("CONNECT "))
+                    if (!read.Buffer.FirstSpan.StartsWith("CONNECT "u8))
                     {
                         ctx.Transport.Input.AdvanceTo(read.Buffer.Start);
                         await next(ctx);

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -111,20 +110,17 @@ namespace OAuth2Lib
                         await Task.Delay(500);
 
                         //ログイン処理
-                        var (id, pw) = (loginId, loginPw);
-                        if (!await PostLogin(client, ClientId, (id, pw)))
+                        if (!await PostLogin(client, ClientId, (loginId, loginPw)))
                         {
                             if (RecvStatusCode == HttpStatusCode.Unauthorized) { return (AuthResultStat.UnAuthorized, ""); }
                             else { return (AuthResultStat.Fail, ""); }
                         }
                         var csrf = GetCookie(handler, "http://api.example/oauth2/authorize", "csrftoken");
                         CsrfToken = csrf;
-                        var sess = GetCookie(handler, "http://api.example/oauth2/authorize", "sessionid");
-                        CsrfSessionId = sess;
+                        CsrfSessionId = GetCookie(handler, "http://api.example/oauth2/authorize", "sessionid");
 
                         //OAuth認可処理
-                        var (clId, clSec, clCsrf) = (ClientId, SecretId, csrf);
-                        if (!await GetGrantCode(client, (clId, clSec, clCsrf))) { return (AuthResultStat.Fail, ""); }
+                        if (!await GetGrantCode(client, (ClientId, SecretId, csrf))) { return (AuthResultStat.Fail, ""); }
                     }
                 }
                 return (AuthResultStat.Ok, _accessToken);
@@ -148,13 +144,11 @@ namespace OAuth2Lib
             URL.Append("?client_id=");
             URL.Append(clientId);
             URL.Append("&response_type=code&scope=read+write&state=STATE");
-            URL.Append("");
             HttpResponseMessage postResult = await client.GetAsync(URL.ToString());
             RecvText = await postResult.Content.ReadAsStringAsync();
             if (!postResult.IsSuccessStatusCode)
             {
-                string msg = "Code:" + postResult.StatusCode;
-                ErrorMessage = msg;
+                ErrorMessage = "Code:" + postResult.StatusCode;
                 return false;
             }
             RecvStatusCode = postResult.StatusCode;
@@ -172,14 +166,11 @@ namespace OAuth2Lib
         private async Task<bool> GetCsrfToken(HttpClient client, HttpClientHandler handler, string clientId)
         {
             StringBuilder URL = new StringBuilder();
-            URL.Clear();
             URL.Append("http://api.example/tameike/accounts/login/");
-            URL.Append("");
             HttpResponseMessage postResult = await client.GetAsync(URL.ToString());
             if (!postResult.IsSuccessStatusCode)
             {
-                string msg = "Code:" + postResult.StatusCode;
-                ErrorMessage = msg;
+                ErrorMessage = "Code:" + postResult.StatusCode;
                 return false;
             }
             await Task.Delay(1000);
@@ -189,20 +180,16 @@ namespace OAuth2Lib
             URL.Append("?next=/oauth2/authorize/%3Fclient_id%3D");
             URL.Append(clientId);
             URL.Append("%26response_type%3Dcode%26scope%3Dread%2Bwrite%26state%3DSTATE");
-            URL.Append("");
             postResult = await client.GetAsync(URL.ToString());
             if (!postResult.IsSuccessStatusCode)
             {
-                string msg = "Code:" + postResult.StatusCode;
-                ErrorMessage = msg;
+                ErrorMessage = "Code:" + postResult.StatusCode;
                 return false;
             }
-            string url = "http://api.example";
-            string csrf = GetCookie(handler, url, "csrftoken");
+            string csrf = GetCookie(handler, "http://api.example", "csrftoken");
             if (string.IsNullOrWhiteSpace(csrf))
             {
-                string msg = "Not Found CSRF Cookie!";
-                ErrorMessage = msg;
+                ErrorMessage = "Not Found CSRF Cookie!";
                 CsrfToken = "";
                 return false;
             }
@@ -227,7 +214,6 @@ namespace OAuth2Lib
             targetURL.Append("https://api.example/tameike/accounts/login/?next=/oauth2/authorize/%3Fclient_id%3D");
             targetURL.Append(clientId);
             targetURL.Append("%26response_type%3Dcode%26scope%3Dread%2Bwrite%26state%3DSTATE");
-            targetURL.Append("");
             client.DefaultRequestHeaders.Add("Referer", targetURL.ToString());
             client.DefaultRequestHeaders.Add("Pragma", "no-cache");
             client.DefaultRequestHeaders.Remove("Accept");
@@ -245,19 +231,17 @@ namespace OAuth2Lib
 
             targetURL.Clear();
             targetURL.Append("https://api.example/tameike/accounts/login/");
-            targetURL.Append("");
             HttpResponseMessage postResult = await client.PostAsync(targetURL.ToString(), content);
             if (!postResult.IsSuccessStatusCode)
             {
                 RecvStatusCode = postResult.StatusCode;
-                string msg = "Code:" + postResult.StatusCode;
-                ErrorMessage = msg;
+                ErrorMessage = "Code:" + postResult.StatusCode;
                 return false;
             }
 
-            string loginFailMSg = "your username and password didn't match";
+            string loginFailMsg = "your username and password didn't match";
             string html = await postResult.Content.ReadAsStringAsync();
-            if (html.ToLower().IndexOf(loginFailMSg, StringComparison.CurrentCulture) != -1)
+            if (html.ToLower().IndexOf(loginFailMsg, StringComparison.CurrentCulture) != -1)
             {
                 string msg = "Your username and password didn't match. Please try again.";
                 RecvStatusCode = HttpStatusCode.Unauthorized;
@@ -273,10 +257,10 @@ namespace OAuth2Lib
         /// <param name="client">使用するHttpクライアント</param>
         /// <param name="clInfo">クライアント情報（トークンなど）</param>
         /// <returns>Ok：True / Error:False</returns>
-        private async Task<bool> GetGrantCode(HttpClient client, (string cI, string cS, string cC) clInfo)
+        private async Task<bool> GetGrantCode(HttpClient client, (string clientId, string clientSecret, string csrfToken) clInfo)
         {
             List<KeyValuePair<string, string>> postList = new List<KeyValuePair<string, string>> {
-                new KeyValuePair<string, string>("csrfmiddlewaretoken", clInfo.cC),
+                new KeyValuePair<string, string>("csrfmiddlewaretoken", clInfo.csrfToken),
                 new KeyValuePair<string, string>("scope", "read"),
                 new KeyValuePair<string, string>("scope", "write"),
                 new KeyValuePair<string, string>("scope", "read+write"),
@@ -287,17 +271,16 @@ namespace OAuth2Lib
 
             StringBuilder targetURL = new StringBuilder();
             targetURL.Append("http://api.example/oauth2/authorize/confirm");
-            targetURL.Append("");
 
             string redText = "";
             string acsTokenJson = "";
-            Task c = null;
+            Task tokenTask = null;
             try
             {
                 //クライアント側に応答が返ってくるのち、
                 //サーバ側でアクセストークンを発行するので、
                 //先にこちらを開始させておく
-                var t = Task.Run(() =>
+                var listenTask = Task.Run(() =>
                 {
                     TcpListener server = new TcpListener(IPAddress.Loopback, 8080);
                     server.Start();
@@ -320,11 +303,10 @@ namespace OAuth2Lib
                             _grantCode = redMsg.Substring(idxCode + header.Length);
                             targetURL.Clear();
                             targetURL.Append("https://api.example/oauth2/access_token");
-                            targetURL.Append("");
                             List<KeyValuePair<string, string>> parameter = new List<KeyValuePair<string, string>> {
                                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
-                                new KeyValuePair<string, string>("client_id", clInfo.cI),
-                                new KeyValuePair<string, string>("client_secret", clInfo.cS),
+                                new KeyValuePair<string, string>("client_id", clInfo.clientId),
+                                new KeyValuePair<string, string>("client_secret", clInfo.clientSecret),
                                 new KeyValuePair<string, string>("code", _grantCode)};
                             content = new FormUrlEncodedContent(parameter);
                             using (HttpClientHandler innerHandler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate, UseCookies = true })
@@ -334,8 +316,7 @@ namespace OAuth2Lib
                                 string json = postResult.Content.ReadAsStringAsync().Result;
                                 if (!postResult.IsSuccessStatusCode)
                                 {
-                                    string msg = "Code:" + postResult.StatusCode;
-                                    ErrorMessage = msg;
+                                    ErrorMessage = "Code:" + postResult.StatusCode;
                                     RecvStatusCode = postResult.StatusCode;
                                     acsTokenJson = "";
                                 }
@@ -350,7 +331,7 @@ namespace OAuth2Lib
                     }
                 });
 
-                c = t.ContinueWith(r =>
+                tokenTask = listenTask.ContinueWith(r =>
                 {
                     _accessToken = "";
                     if (r.IsCompleted)
@@ -365,18 +346,16 @@ namespace OAuth2Lib
                 RecvText = await redResult.Content.ReadAsStringAsync();
                 if (!redResult.IsSuccessStatusCode)
                 {
-                    string msg = "Code:" + redResult.StatusCode;
-                    ErrorMessage = msg;
+                    ErrorMessage = "Code:" + redResult.StatusCode;
                     RecvStatusCode = redResult.StatusCode;
 
                     return false;
                 }
             }
-            catch (HttpRequestException e)
+            catch (HttpRequestException)
             {
-                _ = e;
                 if (string.IsNullOrWhiteSpace(acsTokenJson)) { return false; }
-                await Task.WhenAny(c);
+                await Task.WhenAny(tokenTask);
                 if (string.IsNullOrWhiteSpace(_accessToken))
                 {
                     try

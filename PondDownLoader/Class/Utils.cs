@@ -19,9 +19,9 @@ namespace PondDownLoader.Class
         {
             double dTempValue = blDegValue;
             int iDeg = (int)Math.Floor(dTempValue);
-            dTempValue = (dTempValue - iDeg) * (double)60;
+            dTempValue = (dTempValue - iDeg) * 60d;
             int iMinute = (int)Math.Floor(dTempValue);
-            dTempValue = (dTempValue - iMinute) * (double)60;
+            dTempValue = (dTempValue - iMinute) * 60d;
             double dSecond = Convert.ToDouble(dTempValue.ToString("F3"));
             return (iDeg, iMinute, dSecond);
         }
@@ -72,19 +72,19 @@ namespace PondDownLoader.Class
             if (!string.IsNullOrWhiteSpace(value))
             {
                 // 経緯度行を「;」で分割
-                var ary = value.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                var wktParts = value.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
                 // WKT文字列を分割できない場合はエラー
-                if (ary.Length != 2) return pos;
+                if (wktParts.Length != 2) return pos;
 
-                var ary2 = ary[1]
+                var coords = wktParts[1]
                     .Replace("POINT", " ")
                     .Replace("(", " ")
                     .Replace(")", " ")
                     .Trim()
                     .Split(new[]{" "},StringSplitOptions.RemoveEmptyEntries);
-                pos.lat = Convert.ToDouble(ary2[1]);
-                pos.lon = Convert.ToDouble(ary2[0]);
+                pos.lat = Convert.ToDouble(coords[1]);
+                pos.lon = Convert.ToDouble(coords[0]);
             }
             return pos;
         }
@@ -97,27 +97,27 @@ namespace PondDownLoader.Class
             if (!string.IsNullOrWhiteSpace(value))
             {
                 // 経緯度行を「;」で分割
-                var ary = value.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                var wktParts = value.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
                 // WKT文字列を分割できない場合はエラー
-                if (ary.Length != 2) return pos;
+                if (wktParts.Length != 2) return pos;
 
-                var ary3 = ary[1]
+                var points = wktParts[1]
                     .Replace("POLYGON", " ")
                     .Replace("(", " ")
                     .Replace(")", " ")
                     .Trim()
                     .Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                foreach (var ary2 in ary3)
+                foreach (var point in points)
                 {
-                    var ary4 = ary2.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    if (ary4.Length == 2)
+                    var coords = point.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                    if (coords.Length == 2)
                     {
                         //通常のデータの場合
                         (double lat, double lon) tempPos;
-                        tempPos.lat = Convert.ToDouble(ary4[1]);
-                        tempPos.lon = Convert.ToDouble(ary4[0]);
+                        tempPos.lat = Convert.ToDouble(coords[1]);
+                        tempPos.lon = Convert.ToDouble(coords[0]);
                         pos.Add(tempPos);
                     }
                 }

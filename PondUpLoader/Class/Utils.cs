@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml.Serialization;
 using Newtonsoft.Json;
 using PondUpLoader.Class.json;
 using PondUpLoader.Class.Request;
@@ -85,7 +84,7 @@ namespace PondUpLoader.Class
                 string output = JsonConvert.SerializeObject(listRes);
                 return output;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "" ;
             }
@@ -154,7 +153,7 @@ namespace PondUpLoader.Class
             {
                 output = JsonConvert.SerializeObject(listRes.ToArray());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 output = "";
             }
@@ -218,7 +217,7 @@ namespace PondUpLoader.Class
             {
                 output = JsonConvert.SerializeObject(listRes);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 output = "";
             }

@@ -29,18 +29,11 @@ namespace PondUpLoader.Class.Com
         public static bool UseProxyServer { set; get; } = false;
 
         public static CookieContainer _cookie = new CookieContainer();
-        private static Exception _exTemp = null;
 
         public static string UploadAnalyzeResultUrl { get; set; } = "";
 
         public static string UploadAnalyzeParamUrl { get; set; } = "";
         public static string UploadAnalyzeParamLinkUrl { get; set; } = "";
-
-        static DataUpLoader()
-        {
-
-
-        }
 
         public static CookieContainer CookieObj
         {
@@ -114,10 +107,8 @@ namespace PondUpLoader.Class.Com
                         HttpContent pfile1 = new StreamContent(Utils.ConvertStreamToBase64(File.OpenRead(fi.FullName)));
                         //ファイルのデータをFormDataのnameやfilenameによって判定しています
 
-                        var sTemp = fileId;
-                        var cName = "\"" + sTemp + "\"";
-                        sTemp = Path.GetFileName(fi.Name);
-                        var fName = "\"" + sTemp + "\"";
+                        var cName = "\"" + fileId + "\"";
+                        var fName = "\"" + fi.Name + "\"";
 
                         pfile1.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
                         {
@@ -153,10 +144,9 @@ namespace PondUpLoader.Class.Com
                                 resStat = TermResultStatus.Ok;
                             }
                         }
-                        catch (TaskCanceledException ex)
+                        catch (TaskCanceledException)
                         {
                             resStat = TermResultStatus.TimeOut;
-                            _exTemp = ex;
                         }
                         catch (Exception ex)
                         {
@@ -165,10 +155,8 @@ namespace PondUpLoader.Class.Com
                             errMsg = Environment.NewLine;
 
                             errMsg += "通信中にエラーが発生しました。";
-                            errMsg = errMsg ?? "";
                             Console.WriteLine(errMsg);
                             resStat = TermResultStatus.Fail;
-                            _exTemp = ex;
                         }
                     }
                 }
@@ -179,7 +167,6 @@ namespace PondUpLoader.Class.Com
                     recvText = Environment.NewLine + errMsg;
                     Console.WriteLine(errMsg);
                     resStat = TermResultStatus.Fail;
-                    _exTemp = ex;
                 }
             }
             return (resStat, recvText);
@@ -270,7 +257,6 @@ namespace PondUpLoader.Class.Com
                     sb.Append(acsToken);
                     sb.Append("&id=");
                     sb.Append(pondId);
-                    sb.Append("");
                     var postResult = await client.GetAsync(sb.ToString());
 
                     recvText = await postResult.Content.ReadAsStringAsync();
@@ -325,11 +311,9 @@ namespace PondUpLoader.Class.Com
                             resStat = TermResultStatus.Ok;
                         }
                     }
-                    catch (TaskCanceledException ex)
+                    catch (TaskCanceledException)
                     {
-                        var buf = ex.Message;
                         resStat = TermResultStatus.TimeOut;
-                        _exTemp = ex;
                     }
                     catch (Exception ex)
                     {
@@ -338,10 +322,8 @@ namespace PondUpLoader.Class.Com
                         errMsg = Environment.NewLine;
 
                         errMsg += "通信中にエラーが発生しました。";
-                        errMsg = errMsg ?? "";
                         Console.WriteLine(errMsg);
                         resStat = TermResultStatus.Fail;
-                        _exTemp = ex;
                     }
                 }
                 catch (Exception ex)
@@ -350,7 +332,6 @@ namespace PondUpLoader.Class.Com
                     recvText += Environment.NewLine + errMsg;
                     Console.WriteLine(errMsg);
                     resStat = TermResultStatus.Fail;
-                    _exTemp = ex;
                 }
             }
 

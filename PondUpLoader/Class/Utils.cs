@@ -163,8 +163,8 @@ namespace PondUpLoader.Class
 
         public static string ToParamLinkJson(this UploadAnalyzeParamLink paramTbl, JobRequest reqTbl)
         {
-            List<AnalyzePramLink> listRes = new List<AnalyzePramLink>();
-            AnalyzePramLink newRes = new AnalyzePramLink();
+            List<AnalyzeParamLink> listRes = new List<AnalyzeParamLink>();
+            AnalyzeParamLink newRes = new AnalyzeParamLink();
 
             string[] flowAreaDelimiters = { "@" };
             string[] pntDetailDelimiters = { "," };

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace PondUpLoader.Class.json
 {
     [JsonObject("AnalyzeParamLink")]
-    public class AnalyzePramLink
+    public class AnalyzeParamLink
     {
         [JsonProperty("fields", Order = -2)]
         public AnalyzeParamLinkFields Fields { get; set; } = new AnalyzeParamLinkFields();
